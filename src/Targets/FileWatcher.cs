@@ -38,8 +38,9 @@ namespace ktox.Targets
 					if (len > 20 * 1024) {
 						stream.Seek(-(20 * 1024), SeekOrigin.End);
 						// Seeking 20KB back usually lands mid-line, so the partial first line is
-						// discarded.
-						reader.ReadLine();
+						// discarded byte by byte: the reader would read ahead past its end.
+						while (stream.Position < len && stream.ReadByte() != '\n') {
+						}
 					}
 					else {
 						stream.Seek(0, SeekOrigin.Begin);

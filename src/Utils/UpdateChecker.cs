@@ -10,7 +10,8 @@ namespace ktox.Utils
 {
 	public static class UpdateChecker
 	{
-		const string URL = "https://releases.example/projects/ktx/";
+		// KTOX_UPDATE_URL points the check at another server, such as one on this machine.
+		static readonly string URL = Environment.GetEnvironmentVariable("KTOX_UPDATE_URL") ?? "https://releases.example/projects/ktx/";
 
 		public static void Execute()
 		{
@@ -26,7 +27,7 @@ namespace ktox.Utils
 						Version = latestVersion.ToString(),
 					};
 					if (f.ShowDialog() != System.Windows.Forms.DialogResult.Cancel) {
-						Process.Start("https://releases.example/projects/ktx/releases/");
+						Process.Start(URL + "releases/");
 					}
 				}
 			}, TaskScheduler.FromCurrentSynchronizationContext());
