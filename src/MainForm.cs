@@ -1,5 +1,10 @@
 using ktox.Targets;
+using ktox.Utils;
+using ktox.Views;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
@@ -14,8 +19,11 @@ namespace ktox
 	{
 		private readonly RichTextBox _text = new RichTextBox { Dock = DockStyle.Fill, ReadOnly = true };
 		private readonly Timer _timer = new Timer { Interval = 1000 };
+		private readonly ToolStripMenuItem _recentItem = new ToolStripMenuItem("Recent files");
+		private readonly ToolStripMenuItem _editorItem = new ToolStripMenuItem("Open in editor");
 		private AbstractWatcher _watcher;
 		private Settings _settings;
+		private Font _font;
 		private string _path;
 
 		public Encoding FileEncoding { get; set; }
@@ -38,6 +46,20 @@ namespace ktox
 			Text = "ktox";
 			ClientSize = new Size(800, 600);
 			Controls.Add(_text);
+			var fileMenu = new ToolStripMenuItem("File");
+			fileMenu.DropDownItems.AddRange(new ToolStripItem[] {
+				new ToolStripMenuItem("Open...", null, (sender, e) => Open()),
+				_recentItem,
+				_editorItem,
+				new ToolStripMenuItem("Settings...", null, (sender, e) => EditSettings()),
+				new ToolStripMenuItem("Clear all entries", null, (sender, e) => ClearAllEntries()),
+			});
+			fileMenu.DropDownOpening += (sender, e) => FillMenu();
+			_editorItem.Click += (sender, e) => Process.Start(_settings.Editor, "\"" + _path + "\"");
+			var menu = new MenuStrip();
+			menu.Items.Add(fileMenu);
+			Controls.Add(menu);
+			MainMenuStrip = menu;
 			ApplySettings(Registries.GetSettings());
 			_timer.Tick += (sender, e) => ShowLines();
 			_timer.Start();
@@ -45,10 +67,61 @@ namespace ktox
 			FormClosed += (sender, e) => Application.Exit();
 		}
 
+		/// <summary>
+		/// Drops the recent entries whose file no longer exists and returns the others.
+		/// </summary>
+		public static List<RecentFile> GetExistingRecentFiles()
+		{
+			Registries.DeleteRecentFiles(Registries.GetRecentFiles().FindAll(x => !File.Exists(x.FilePath)));
+			return Registries.GetRecentFiles();
+		}
+
+		private void FillMenu()
+		{
+			_editorItem.Enabled = _watcher is FileWatcher;
+			_recentItem.DropDownItems.Clear();
+			foreach (var file in GetExistingRecentFiles()) {
+				_recentItem.DropDownItems.Add(file.FilePath, null, (sender, e) => Follow(file.FilePath, file.Encoding));
+			}
+		}
+
+		private void Follow(string path, Encoding encoding)
+		{
+			FileEncoding = encoding;
+			Path = path;
+		}
+
+		private void Open()
+		{
+			using (var dialog = new OpenFileDialog()) {
+				if (dialog.ShowDialog() == DialogResult.OK) {
+					Follow(dialog.FileName, FileEncodingDetector.GetEncoding(dialog.FileName) ?? Encoding.UTF8);
+				}
+			}
+		}
+
+		private void EditSettings()
+		{
+			var settings = Registries.GetSettings();
+			using (var dialog = new SettingsForm(settings)) {
+				if (dialog.ShowDialog() == DialogResult.OK) {
+					Registries.PutSettings(settings);
+					ApplySettings(settings);
+				}
+			}
+		}
+
+		private void ClearAllEntries()
+		{
+			Registries.ClearAllEntries();
+			ApplySettings(Registries.GetSettings());
+		}
+
 		private void ApplySettings(Settings settings)
 		{
 			_settings = settings;
-			_text.Font = new Font(settings.Font, _text.Font.Size);
+			// Set on each line shown, since a new font for the whole box drops the colours shown.
+			_font = new Font(settings.Font, _text.Font.Size);
 			Opacity = settings.OpacityValue;
 		}
 
@@ -61,6 +134,7 @@ namespace ktox
 			var keywords = _settings.HighlightKeywordArray;
 			foreach (var line in lines) {
 				_text.SelectionStart = _text.TextLength;
+				_text.SelectionFont = _font;
 				_text.SelectionColor = keywords != null && keywords.Any(x => line.Contains(x)) ? _settings.HighlightColor : _text.ForeColor;
 				_text.AppendText(line + "\n");
 			}

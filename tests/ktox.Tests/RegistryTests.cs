@@ -102,6 +102,20 @@ namespace ktox.Tests
 		}
 
 		[Fact]
+		public void RecentFilesThatNoLongerExistAreDropped()
+		{
+			var path = Path.GetTempFileName();
+			try {
+				Registries.InsertRecentFile(path + ".gone", Encoding.UTF8);
+				Registries.InsertRecentFile(path, Encoding.UTF8);
+				Assert.Equal(new[] { path }, MainForm.GetExistingRecentFiles().Select(x => x.FilePath));
+			}
+			finally {
+				File.Delete(path);
+			}
+		}
+
+		[Fact]
 		public void SettingPathOnTheWindowPutsItInFrontOfTheRecentList()
 		{
 			var path = Path.GetTempFileName();
