@@ -49,6 +49,7 @@ namespace ktox
 			var fileMenu = new ToolStripMenuItem("File");
 			fileMenu.DropDownItems.AddRange(new ToolStripItem[] {
 				new ToolStripMenuItem("Open...", null, (sender, e) => Open()),
+				new ToolStripMenuItem("Event log", null, (sender, e) => FollowEventLog()),
 				_recentItem,
 				_editorItem,
 				new ToolStripMenuItem("Settings...", null, (sender, e) => EditSettings()),
@@ -89,6 +90,13 @@ namespace ktox
 		{
 			FileEncoding = encoding;
 			Path = path;
+		}
+
+		private void FollowEventLog()
+		{
+			_path = null;
+			_watcher = new EventLogWatcher();
+			Text = "Event log: Application, System";
 		}
 
 		private void Open()

@@ -13,6 +13,7 @@ namespace ktox.Targets
 		{
 			public string Name { get; set; }
 			public EventBookmark Bookmark { get; set; }
+			public bool Started { get; set; }
 		}
 
 		private Log[] _logs;
@@ -47,15 +48,16 @@ namespace ktox.Targets
 					EventRecord rec = null;
 					// On the first read the bookmark is set to the newest record, so only events
 					// written later are returned.
-					if (log.Bookmark == null) {
+					if (!log.Started) {
+						log.Started = true;
 						reader.Seek(SeekOrigin.End, -1);
 						rec = reader.ReadEvent();
 						if (rec != null) {
 							log.Bookmark = rec.Bookmark;
 						}
 					}
-					// Resumes right after the last record returned; with an empty log the bookmark
-					// stays null.
+					// Resumes right after the last record returned; while the log has had no record
+					// the bookmark stays null, before the first record.
 					reader.Seek(log.Bookmark, 1);
 					do {
 						try {

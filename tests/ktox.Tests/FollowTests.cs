@@ -1,5 +1,6 @@
 using ktox.Targets;
 using ktox.Utils;
+using System;
 using System.IO;
 using System.Text;
 using Xunit;
@@ -28,6 +29,32 @@ namespace ktox.Tests
 			}
 			finally {
 				File.Delete(path);
+			}
+		}
+
+		[Fact]
+		public void EventLogWatcherGivesEachEventWrittenAfterTheFirstReadOnce()
+		{
+			var dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+			Directory.CreateDirectory(dir);
+			Environment.SetEnvironmentVariable("EVENTLOG_DIR", dir);
+			try {
+				var application = Path.Combine(dir, "Application.log");
+				File.WriteAllText(application, "2026-01-02 03:04:05\tInformation\told\t1\tbefore\n");
+				var watcher = new EventLogWatcher();
+				Assert.Empty(watcher.Read());
+
+				File.AppendAllText(application, "2026-01-02 03:04:06\tError\tapp\t2\tafter\n");
+				// System was missing at the first Read.
+				File.WriteAllText(Path.Combine(dir, "System.log"), "2026-01-02 03:04:07\tWarning\tsys\t3\tfirst\n");
+				Assert.Equal(new[] {
+					"2026-01-02 03:04:06 Application [Error] app(2) after",
+					"2026-01-02 03:04:07 System [Warning] sys(3) first",
+				}, watcher.Read());
+				Assert.Empty(watcher.Read());
+			}
+			finally {
+				Directory.Delete(dir, true);
 			}
 		}
 
