@@ -61,12 +61,12 @@ namespace System.Diagnostics.Eventing.Reader
 			_next = (int)offset + (origin == SeekOrigin.End ? _lines.Length : origin == SeekOrigin.Current ? _next : 0);
 		}
 
-		/// <summary>
-		/// A null bookmark stands before the first record.
-		/// </summary>
 		public void Seek(EventBookmark bookmark, long offset)
 		{
-			_next = (bookmark == null ? -1 : bookmark.Index) + (int)offset;
+			if (bookmark == null) {
+				throw new ArgumentNullException("bookmark");
+			}
+			_next = bookmark.Index + (int)offset;
 		}
 
 		public EventRecord ReadEvent()

@@ -57,8 +57,13 @@ namespace ktox.Targets
 						}
 					}
 					// Resumes right after the last record returned; while the log has had no record
-					// the bookmark stays null, before the first record.
-					reader.Seek(log.Bookmark, 1);
+					// the bookmark stays null and reading starts at the first record.
+					if (log.Bookmark != null) {
+						reader.Seek(log.Bookmark, 1);
+					}
+					else {
+						reader.Seek(SeekOrigin.Begin, 0);
+					}
 					do {
 						try {
 							rec = reader.ReadEvent();
