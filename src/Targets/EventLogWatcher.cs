@@ -75,6 +75,7 @@ namespace ktox.Targets
 							}
 						}
 						catch (EventLogNotFoundException) {
+							rec = null;
 						}
 					} while (rec != null);
 				}
