@@ -44,7 +44,7 @@ namespace ktox.Utils
 				var result = httpClient.GetAsync(URL).Result;
 				var text = result.Content.ReadAsStringAsync().Result;
 				// Takes the first matching download link on the page as the latest version.
-				var m = Regex.Match(text, @"<a href=""/projects/ktx/downloads/[0-9]+/KTX-([0-9\.]+)");
+				var m = Regex.Match(text, @"<a href=""/projects/ktx/downloads/[0-9]+/KTX-([0-9\.]*[0-9])");
 				if (m.Success) {
 					return m.Groups[1].Value;
 				}
