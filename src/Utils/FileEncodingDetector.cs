@@ -115,8 +115,8 @@ namespace ktox.Utils
 		}
 
 		/// <summary>
-		/// Each byte above 0x7F must be a lead byte followed by a trail byte; a lead byte at the
-		/// block end is accepted unchecked.
+		/// Each byte above 0x7F must be a half-width katakana or a lead byte followed by a trail
+		/// byte; a lead byte at the block end is accepted unchecked.
 		/// </summary>
 		private static bool IsSJIS(byte[] buffer, int length)
 		{
@@ -124,6 +124,11 @@ namespace ktox.Utils
 
 			for (var i = 0; i < length; i++) {
 				if ((buffer[i] & 0x80) != 0) {
+					// Half-width katakana take a single byte.
+					if (0xA1 <= buffer[i] && buffer[i] <= 0xDF) {
+						whetherUse2ndByte = true;
+						continue;
+					}
 					// Shift_JIS の ASCII の範囲以外
 					if (!IsLeadByteOfSJIS(buffer[i]))
 						return false;

@@ -64,6 +64,7 @@ namespace ktox.Tests
 			Assert.Equal(Encoding.BigEndianUnicode, Detect(Encoding.BigEndianUnicode.GetPreamble(), "a"));
 			Assert.Equal(Encoding.UTF8, Detect(new byte[0], "日本語"));
 			Assert.Equal(932, Detect(new byte[0], "日本語", 932).CodePage);
+			Assert.Equal(932, Detect(new byte[0], "ｱﾌﾟﾘ", 932).CodePage);
 			Assert.Null(Detect(new byte[0], "plain"));
 		}
 
