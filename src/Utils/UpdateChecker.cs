@@ -29,6 +29,7 @@ namespace ktox.Utils
 					if (f.ShowDialog() != System.Windows.Forms.DialogResult.Cancel) {
 						Process.Start(URL + "releases/");
 					}
+					f.Dispose();
 				}
 			}, TaskScheduler.FromCurrentSynchronizationContext());
 		}
