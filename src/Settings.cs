@@ -26,9 +26,9 @@ namespace ktox
 
 		public override string ToString()
 		{
-			// Opacity is stored as a whole percentage and truncated, so 0.855 is saved as 85.
+			// Opacity is stored as the nearest whole percentage, so 0.57 is saved as 57.
 			return string.Format("editor:'{0}',font:'{1}',opacity:{2},highlightKeywords:'{3}',highlightColor:'{4}'",
-				Editor, Font, (int)(OpacityValue * 100), HighlightKeywords.Trim(), ColorTranslator.ToHtml(HighlightColor));
+				Editor, Font, (int)Math.Round(OpacityValue * 100), HighlightKeywords.Trim(), ColorTranslator.ToHtml(HighlightColor));
 		}
 
 		/// <summary>

@@ -78,7 +78,7 @@ namespace ktox.Tests
 			Registries.PutSettings(new Settings {
 				Editor = "vi",
 				Font = "Mono",
-				OpacityValue = 0.855,
+				OpacityValue = 0.57,
 				HighlightKeywords = "WARN FAIL ",
 				HighlightColor = Color.Blue,
 			});
@@ -86,7 +86,7 @@ namespace ktox.Tests
 			var settings = Registries.GetSettings();
 			Assert.Equal("vi", settings.Editor);
 			Assert.Equal("Mono", settings.Font);
-			Assert.Equal(0.85, settings.OpacityValue);
+			Assert.Equal(0.57, settings.OpacityValue);
 			Assert.Equal(new[] { "WARN", "FAIL" }, settings.HighlightKeywordArray);
 			Assert.Equal(Color.Blue.ToArgb(), settings.HighlightColor.ToArgb());
 		}
