@@ -111,7 +111,7 @@ namespace ktox
 				}
 			}
 			if (rename) {
-				Registry.CurrentUser.CreateSubKey("Software").DeleteSubKeyTree("ketsux");
+				Registry.CurrentUser.DeleteSubKeyTree(@"Software\ketsux");
 			}
 		}
 
@@ -121,7 +121,7 @@ namespace ktox
 			// be copied back later.
 			using (GetSubKey()) {
 			}
-			Registry.CurrentUser.CreateSubKey("Software").DeleteSubKeyTree("ktx");
+			Registry.CurrentUser.DeleteSubKeyTree(@"Software\ktx");
 		}
 	}
 }
