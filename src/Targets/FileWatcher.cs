@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace ktox.Targets
@@ -38,8 +39,11 @@ namespace ktox.Targets
 					if (len > 20 * 1024) {
 						stream.Seek(-(20 * 1024), SeekOrigin.End);
 						// Seeking 20KB back usually lands mid-line, so the partial first line is
-						// discarded byte by byte: the reader would read ahead past its end.
-						while (stream.Position < len && stream.ReadByte() != '\n') {
+						// discarded up to the encoded line feed, one character width at a time: the
+						// reader would read ahead past its end.
+						var newline = _encoding.GetBytes("\n");
+						var bytes = new byte[newline.Length];
+						while (stream.Read(bytes, 0, bytes.Length) == bytes.Length && !bytes.SequenceEqual(newline)) {
 						}
 					}
 					else {

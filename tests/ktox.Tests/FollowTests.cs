@@ -11,19 +11,22 @@ namespace ktox.Tests
 {
 	public class FollowTests
 	{
-		[Fact]
-		public void FileWatcherGivesTheTailThenTheAppendedLinesAndStartsOverWhenCut()
+		[Theory]
+		[InlineData(65001)]
+		[InlineData(1200)]
+		public void FileWatcherGivesTheTailThenTheAppendedLinesAndStartsOverWhenCut(int codePage)
 		{
 			var path = Path.GetTempFileName();
+			var encoding = Encoding.GetEncoding(codePage);
 			try {
-				File.WriteAllText(path, new string('x', 30 * 1024) + "\nold\n");
-				var watcher = new FileWatcher(path, Encoding.UTF8);
+				File.WriteAllText(path, new string('x', 30 * 1024) + "\nold\n", encoding);
+				var watcher = new FileWatcher(path, encoding);
 				Assert.Null(watcher.Read());
-				File.AppendAllText(path, "new\n");
+				File.AppendAllText(path, "new\n", encoding);
 				Assert.Equal(new[] { "old", "new" }, watcher.Read());
 				Assert.Empty(watcher.Read());
 
-				File.WriteAllText(path, "cut\n");
+				File.WriteAllText(path, "cut\n", encoding);
 				Assert.Null(watcher.Read());
 				Assert.Equal(new[] { "cut" }, watcher.Read());
 			}
