@@ -39,7 +39,7 @@ namespace ktox.Targets
 					if (len > 20 * 1024) {
 						stream.Seek(-(20 * 1024), SeekOrigin.End);
 						// Seeking 20KB back usually lands mid-line, so the partial first line is
-						// discarded up to the encoded line feed, one character width at a time: the
+						// discarded up to the encoded line feed, read in steps of its width: the
 						// reader would read ahead past its end.
 						var newline = _encoding.GetBytes("\n");
 						var bytes = new byte[newline.Length];
