@@ -43,8 +43,7 @@ namespace ktox.Targets
 		{
 			var lines = new List<string>();
 			foreach (var log in _logs) {
-				var reader = new EventLogReader(log.Name);
-				try {
+				using (var reader = new EventLogReader(log.Name)) {
 					EventRecord rec = null;
 					// On the first read the bookmark is set to the newest record, so only events
 					// written later are returned.
@@ -78,11 +77,6 @@ namespace ktox.Targets
 							rec = null;
 						}
 					} while (rec != null);
-				}
-				finally {
-					if (reader != null) {
-						reader.Dispose();
-					}
 				}
 			}
 			return lines;
